@@ -37,6 +37,7 @@ public class BlockSet : MonoBehaviour
         block2.SetActive(false);
 
         Block_New();
+        Block_Move(1, 10, 1);
     }
 
     void Update()
