@@ -61,22 +61,16 @@ public class GameTests
     public void MoveKeysMoveThePieceOneCell()
     {
         var start = Piece();
-        Press(KeyCode.D);
-        AssertMoved(start, 1, 0);
-        Press(KeyCode.LeftArrow);
-        AssertMoved(start, 0, 0);
-        Press(KeyCode.RightArrow);
-        AssertMoved(start, 1, 0);
-        Press(KeyCode.A);
-        AssertMoved(start, 0, 0);
-        Press(KeyCode.W);
-        AssertMoved(start, 0, 1);
-        Press(KeyCode.DownArrow);
-        AssertMoved(start, 0, 0);
-        Press(KeyCode.UpArrow);
-        AssertMoved(start, 0, 1);
-        Press(KeyCode.S);
-        AssertMoved(start, 0, 0);
+        var moves = new[]
+        {
+            (KeyCode.D, 1, 0), (KeyCode.LeftArrow, 0, 0), (KeyCode.RightArrow, 1, 0), (KeyCode.A, 0, 0),
+            (KeyCode.W, 0, 1), (KeyCode.DownArrow, 0, 0), (KeyCode.UpArrow, 0, 1), (KeyCode.S, 0, 0),
+        };
+        foreach (var (key, dx, dz) in moves)
+        {
+            Press(key);
+            AssertMoved(start, dx, dz);
+        }
     }
 
     // Job 4: E turns about the column x = 2, z = 2; Q about the row y = 11, z = 2, and then the timer steps down.
