@@ -233,7 +233,7 @@ namespace UnityEngine
         internal static readonly List<Invocation> invokes = new List<Invocation>();
         static readonly HashSet<MonoBehaviour> started = new HashSet<MonoBehaviour>();
 
-        public static float time { get; private set; }
+        internal static float time { get; private set; }
         public static bool hasQuit { get; internal set; }
         public static IEnumerable<GameObject> objects => scene;
 
