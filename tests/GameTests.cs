@@ -102,7 +102,7 @@ public class GameTests
         var start = Piece();
         var colour = piece.cr;
         Drop();
-        Assert.Equal(Shift(start, 0, -start.Min(c => c.y), 0), Settled());
+        Assert.Equal(OnFloor(start), Settled());
         Assert.All(field.list_block.Where(b => b.activeInHierarchy), b => Assert.Equal(colour, ColourOf(b)));
         Assert.True(Count("sound: put") > 0);
         Assert.All(Piece(), c => Assert.True(c.y >= 10));
@@ -115,7 +115,7 @@ public class GameTests
         var start = Piece();
         FillLayer(0);
         Drop();
-        Assert.Equal(Shift(start, 0, -start.Min(c => c.y), 0), Settled());
+        Assert.Equal(OnFloor(start), Settled());
         Assert.Equal("score:1000", TextOf(field.scoreObject));
         Assert.Equal("bomb:3", TextOf(field.bombObject));
         Assert.Equal(1, Count("sound: erase"));
@@ -223,10 +223,11 @@ public class GameTests
         Settle(0, 2, 0, Color.red);
         Settle(4, 2, 4, Color.cyan);
         Drop();
-        Assert.Equal(Sorted(Shift(start, 0, -start.Min(c => c.y), 0).Append((0, 0, 0)).Append((4, 0, 4))), Settled());
+        var onFloor = OnFloor(start);
+        Assert.Equal(Sorted(onFloor.Append((0, 0, 0)).Append((4, 0, 4))), Settled());
         Assert.Equal(Color.red, ColourOf(At(0, 0, 0)));
         Assert.Equal(Color.cyan, ColourOf(At(4, 0, 4)));
-        Assert.All(Shift(start, 0, -start.Min(c => c.y), 0), c => Assert.Equal(colour, ColourOf(At(c.x, c.y, c.z))));
+        Assert.All(onFloor, c => Assert.Equal(colour, ColourOf(At(c.x, c.y, c.z))));
         Assert.Equal("score:4000", TextOf(field.scoreObject));
         Assert.Equal("bomb:4", TextOf(field.bombObject));
     }
@@ -292,6 +293,9 @@ public class GameTests
 
     static List<(int x, int y, int z)> Shift(List<(int x, int y, int z)> cells, int dx, int dy, int dz) =>
         cells.Select(c => (c.x + dx, c.y + dy, c.z + dz)).ToList();
+
+    // The cells, stepped straight down until the lowest stands on the floor.
+    static List<(int x, int y, int z)> OnFloor(List<(int x, int y, int z)> cells) => Shift(cells, 0, -cells.Min(c => c.y), 0);
 
     GameObject At(int x, int y, int z) => field.list_block[x + z * 5 + y * 25];
 

@@ -260,7 +260,8 @@ namespace UnityEngine
         {
             Input.held = new HashSet<KeyCode>(keys);
             time += deltaTime;
-            for (var starting = Behaviours().Where(started.Add).ToList(); starting.Count > 0; starting = Behaviours().Where(started.Add).ToList())
+            List<MonoBehaviour> starting;
+            while ((starting = Behaviours().Where(started.Add).ToList()).Count > 0)
                 foreach (var behaviour in starting) Call(behaviour, "Start");
             foreach (var behaviour in Behaviours().Where(started.Contains).ToList())
                 if (behaviour.gameObject.activeInHierarchy) Call(behaviour, "Update");
