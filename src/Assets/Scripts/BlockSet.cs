@@ -214,7 +214,6 @@ public class BlockSet : MonoBehaviour
     public List<Vector3> GetActiveBlockArray(int mx,int my,int mz)
     {        
         List<Vector3> keylist = new List<Vector3>();
-        keylist.Clear();
 
         Vector3 pos;
         for (int i = 0; i < 3 * 3 * 3; ++i)
@@ -231,7 +230,6 @@ public class BlockSet : MonoBehaviour
     public List<Vector3> GetDummyBlockArray(int mx, int my, int mz)
     {
         List<Vector3> keylist = new List<Vector3>();
-        keylist.Clear();
 
         Vector3 pos;
         for (int i = 0; i < 3 * 3 * 3; ++i)

@@ -87,8 +87,7 @@ public class Field : MonoBehaviour
         else
         {
             bpos.y += 1;
-            List<Vector3> keylist = new List<Vector3>();
-            keylist = bs.GetActiveBlockArray((int)bpos.x, (int)bpos.y, (int)bpos.z);
+            List<Vector3> keylist = bs.GetActiveBlockArray((int)bpos.x, (int)bpos.y, (int)bpos.z);
             for (int i = 0; i < keylist.Count; ++i)
             {
                 int lb = PosToOrder((int)keylist[i].x, (int)keylist[i].y, (int)keylist[i].z);
@@ -351,8 +350,7 @@ public class Field : MonoBehaviour
     public bool IsMove(int mx, int my, int mz)
     {
         bool ret = true;
-        List<Vector3> keylist = new List<Vector3>();
-        keylist = bs.GetActiveBlockArray(mx, my, mz);
+        List<Vector3> keylist = bs.GetActiveBlockArray(mx, my, mz);
         for (int i = 0; i < keylist.Count; ++i)
         {
             if ((keylist[i].x < 0) || (keylist[i].x >= FIELD_X)) return false;
@@ -372,8 +370,7 @@ public class Field : MonoBehaviour
     public bool IsDummyMove(int mx, int my, int mz)
     {
         bool ret = true;
-        List<Vector3> keylist = new List<Vector3>();
-        keylist = bs.GetDummyBlockArray(mx, my, mz);
+        List<Vector3> keylist = bs.GetDummyBlockArray(mx, my, mz);
         for (int i = 0; i < keylist.Count; ++i)
         {
             if ((keylist[i].x < 0) || (keylist[i].x >= FIELD_X)) return false;
