@@ -126,7 +126,6 @@ public class BlockSet : MonoBehaviour
 
     public bool IsMove(int mx,int my,int mz)
     {
-        bool ret = true;
         Debug.Log(mx.ToString() + "," + my.ToString() + "," + mz.ToString());
         for (int i=0; i<3*3*3; ++i)
         {
@@ -138,7 +137,7 @@ public class BlockSet : MonoBehaviour
             if ((list_basePos[i].z + mz < 0) || (list_basePos[i].z + mz > 3)) return false;
             
         }
-        return ret;
+        return true;
     }
     public void RotateX()
     {

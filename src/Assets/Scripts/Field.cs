@@ -349,7 +349,6 @@ public class Field : MonoBehaviour
     }
     public bool IsMove(int mx, int my, int mz)
     {
-        bool ret = true;
         List<Vector3> keylist = bs.GetActiveBlockArray(mx, my, mz);
         for (int i = 0; i < keylist.Count; ++i)
         {
@@ -365,11 +364,10 @@ public class Field : MonoBehaviour
                 if (list_block[lb].activeInHierarchy == true) return false;
             }
         }
-        return ret;
+        return true;
     }
     public bool IsDummyMove(int mx, int my, int mz)
     {
-        bool ret = true;
         List<Vector3> keylist = bs.GetDummyBlockArray(mx, my, mz);
         for (int i = 0; i < keylist.Count; ++i)
         {
@@ -385,7 +383,7 @@ public class Field : MonoBehaviour
                 if (list_block[lb].activeInHierarchy == true) return false;
             }
         }
-        return ret;
+        return true;
     }
     public bool IsFilledStep(int y)
     {
