@@ -39,7 +39,7 @@ public class Field : MonoBehaviour
     void Start()
     {
         bpos.x = 1;
-        bpos.y = 10;
+        bpos.y = FIELD_Y;
         bpos.z = 1;
 
         score = 0;
@@ -125,7 +125,7 @@ public class Field : MonoBehaviour
                 bomb += (tm - 1);
                 audioSource.PlayOneShot(sndErase);
             }
-            bpos.y = 10;
+            bpos.y = FIELD_Y;
             bpos.x = 1;
             bpos.z = 2;
             bs.Block_Move((int)bpos.x, (int)bpos.y, (int)bpos.z);
