@@ -25,7 +25,6 @@ public class GameTests
         piece = Player.objects.Select(o => o.GetComponent<BlockSet>()).Single(b => b != null);
     }
 
-    // Job 1
     [Fact]
     public void StartBuildsTheHiddenFieldAndShowsAPieceAtTheTop()
     {
@@ -45,7 +44,6 @@ public class GameTests
         Assert.Equal("bomb:3", TextOf(field.bombObject));
     }
 
-    // Job 2
     [Fact]
     public void PieceStepsDownEveryTwoSeconds()
     {
@@ -56,7 +54,6 @@ public class GameTests
         Assert.Equal(Shift(start, 0, -2, 0), Piece());
     }
 
-    // Job 3
     [Fact]
     public void MoveKeysMoveThePieceOneCell()
     {
@@ -73,7 +70,7 @@ public class GameTests
         }
     }
 
-    // Job 4: E turns about the column x = 2, z = 2; Q about the row y = 11, z = 2, and then the timer steps down.
+    // E turns about the column x = 2, z = 2; Q about the row y = 11, z = 2, and then the timer steps down.
     [Fact]
     public void EAndQTurnThePieceWithTheRotateSound()
     {
@@ -86,7 +83,6 @@ public class GameTests
         Assert.Equal(2, Count("sound: rotate"));
     }
 
-    // Job 5
     [Fact]
     public void SpaceStepsThePieceDownAtOnce()
     {
@@ -95,7 +91,6 @@ public class GameTests
         Assert.Equal(Shift(start, 0, -1, 0), Piece());
     }
 
-    // Job 6
     [Fact]
     public void LandedPieceSettlesInItsColourAndANewOneSpawns()
     {
@@ -108,7 +103,6 @@ public class GameTests
         Assert.All(Piece(), c => Assert.True(c.y >= 10));
     }
 
-    // Job 7
     [Fact]
     public void FullLayerIsClearedAndScores()
     {
@@ -121,7 +115,6 @@ public class GameTests
         Assert.Equal(1, Count("sound: erase"));
     }
 
-    // Job 8
     [Fact]
     public void PieceSettlingAboveTheFieldEndsTheGame()
     {
@@ -138,7 +131,6 @@ public class GameTests
         Assert.Equal("bomb:3", TextOf(field.bombObject));
     }
 
-    // Job 9
     [Fact]
     public void BombRemovesTheFourLowestLayers()
     {
@@ -151,7 +143,7 @@ public class GameTests
         Assert.Equal(1, Count("sound: bomb"));
     }
 
-    // Job 10: 46 frames are 23 s, in which the first piece lands and the next one waits at the top.
+    // 46 frames are 23 s, in which the first piece lands and the next one waits at the top.
     [Fact]
     public void ShiftTurnsTheCameraAndTheMovesFollowIt()
     {
@@ -168,7 +160,6 @@ public class GameTests
         AssertMoved(before, 1, 0);
     }
 
-    // Job 11
     [Fact]
     public void EscapeQuits()
     {
